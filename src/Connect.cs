@@ -54,7 +54,7 @@ namespace DSWatch
             // value.
             object[] contextGUIDS = new object[] { };
             Commands commands = applicationObject.Commands;
-            Microsoft.Office.Core._CommandBars commandBars = applicationObject.CommandBars;
+            Microsoft.VisualStudio.CommandBars._CommandBars commandBars = (Microsoft.VisualStudio.CommandBars._CommandBars)applicationObject.CommandBars;
             // AddNamedCommand throws when the command already exists from an earlier load; the
             // empty catch keeps that from stopping the add-in from loading.
             try
@@ -62,7 +62,7 @@ namespace DSWatch
                 //Create the command
                 EnvDTE.Command watchDatasetCommand = commands.AddNamedCommand(addInInstance, "DSWatchNode", "DataSet Quick Watch", "DataSet Quick Watch", true, 60, ref contextGUIDS, (int)EnvDTE.vsCommandStatus.vsCommandStatusUnsupported + (int)EnvDTE.vsCommandStatus.vsCommandStatusInvisible);
                 //Add a control for this command to the Code Window menu
-                Microsoft.Office.Core.CommandBar cmdBarCodeWindow = commandBars["Code Window"];
+                Microsoft.VisualStudio.CommandBars.CommandBar cmdBarCodeWindow = commandBars["Code Window"];
                 // Position 1 places the menu entry at the top of the code window's context menu.
                 watchDatasetCommand.AddControl(cmdBarCodeWindow, 1);
             }
