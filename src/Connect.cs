@@ -24,7 +24,7 @@ namespace DSWatch
 		private AddIn addInInstance;
 		/// <summary>
 		/// Full type names are used as the cast target in the evaluated expressions, e.g.
-		/// "(System.Data.DataSet)ds1" in C#.
+		/// "((System.Data.DataSet)ds1)" in C#.
 		/// </summary>
 		private readonly string TypeDataSet = typeof(System.Data.DataSet).FullName;
 		private readonly string TypeDataTable = typeof(System.Data.DataTable).FullName;
@@ -189,9 +189,8 @@ namespace DSWatch
                             {
                                 case LangCSharp:
                                     // In C#, indexing a row with a column returns a single cell,
-                                    // so the row id is read through an int cast instead of a
-                                    // DataRow cast.
-                                    tablerowid = GetEvaluationExpression(TypeInteger, selected, ".rowID", sourceType);
+                                    // so the row id read from the DataRow cast is cast to int.
+                                    tablerowid = "(" + TypeInteger + ")" + GetEvaluationExpression(TypeDataRow, selected, ".rowID", sourceType);
                                     break;
                                 case LangVB:
                                     tablerowid = GetEvaluationExpression(TypeDataRow, selected, ".rowID", sourceType);
@@ -349,8 +348,8 @@ namespace DSWatch
 			switch (SourceType)
 			{
 				case LangCSharp:
-					// C# cast with the member appended, e.g. "(System.Data.DataTable)t.DataSet".
-					return "(" + type+ ")" + selectedObject + propOrMethod;
+					// C# cast in parentheses with the member appended, e.g. "((System.Data.DataTable)t).DataSet".
+					return "((" + type+ ")" + selectedObject + ")" + propOrMethod;
 				case LangVB:
 					if (type =="int") 
 					{
