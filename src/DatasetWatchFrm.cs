@@ -133,8 +133,8 @@ namespace DSWatch
             // clean the string of quotes that EVAL inserts
             Xmlstr = Xmlstr.Trim('"');
 
-            // special replace that EVAL does not do
-            Xmlstr = Xmlstr.Replace("\\r\\n", "\r\n");
+            // special replace that EVAL does not do, for "\r\n" or "\n" alone
+            Xmlstr = Xmlstr.Replace("\\r\\n", "\\n").Replace("\\n", "\r\n");
             // This runs after the line-break replace, so an escaped quote followed by "r" or "n"
             // is already changed by the first replace.
             Xmlstr = Xmlstr.Replace("\\\"", "\"");
