@@ -182,7 +182,6 @@ namespace DSWatch
             this.filterPanel.Name = "filterPanel";
             this.filterPanel.Size = new System.Drawing.Size(384, 100);
             this.filterPanel.TabIndex = 7;
-            this.filterPanel.Visible = false;
             //
             // cancelButton
             //
@@ -303,6 +302,9 @@ namespace DSWatch
 			// Setting the index raises SelectedIndexChanged, which rebuilds the view with no
 			// filter.
 			this.rowStateFilter.SelectedIndex = 0;
+			// Hidden only once the grid is laid out at its docked size, so that anchoring keeps the
+			// panel above the grid's bottom edge.
+			this.BeginInvoke(new MethodInvoker(delegate { this.filterPanel.Visible = false; }));
 		}
 
 		private void cancelButton_Click(object sender, System.EventArgs e)
