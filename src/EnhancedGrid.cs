@@ -288,6 +288,8 @@ namespace DSWatch
 			}
 			catch(Exception ex)
 			{
+				// The view that failed is dropped for the one still bound, so the counts follow the rows shown.
+				_view = this.grid.DataSource as DataView;
                 MessageBox.Show(string.Format("There was a problem applying the row filter\n\n{0}", ex.Message), "Row Filter", MessageBoxButtons.OK , MessageBoxIcon.Information);
 			}
 		}
