@@ -14,7 +14,7 @@ using Microsoft.VisualStudio.CommandBars;
 namespace VSHost
 {
     /// <summary>Forwards each call on an interface to the method of the same name on a plain
-    /// object, or for "get_X" to its field or property X.</summary>
+    /// object, or for "get_X" to its field X.</summary>
     public class Stub : RealProxy
     {
         private readonly object target;
@@ -46,8 +46,6 @@ namespace VSHost
                     result = method.Invoke(target, call.Args);
                 else if (member != null && target.GetType().GetField(member) != null)
                     result = target.GetType().GetField(member).GetValue(target);
-                else if (member != null && target.GetType().GetProperty(member) != null)
-                    result = target.GetType().GetProperty(member).GetValue(target, null);
                 else
                     throw new NotImplementedException(call.MethodName + " is not played by the stand-in host");
                 return new ReturnMessage(result, call.Args, call.ArgCount, call.LogicalCallContext, call);
