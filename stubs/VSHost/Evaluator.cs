@@ -141,8 +141,6 @@ namespace VSHost
 
         private static object Get(object target, string name)
         {
-            if (target == null)
-                throw new NullReferenceException();
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
                 // Mono's class library keeps the framework's private fields under "_" + name.
@@ -161,8 +159,6 @@ namespace VSHost
 
         private static object Call(object target, string name)
         {
-            if (target == null)
-                throw new NullReferenceException();
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
                 MethodInfo method = type.GetMethod(name, Members, null, Type.EmptyTypes, null);
@@ -174,8 +170,6 @@ namespace VSHost
 
         private static object Index(object target, object key)
         {
-            if (target == null)
-                throw new NullReferenceException();
             foreach (PropertyInfo property in target.GetType().GetProperties())
             {
                 ParameterInfo[] parameters = property.GetIndexParameters();

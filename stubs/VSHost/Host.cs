@@ -50,13 +50,9 @@ namespace VSHost
                     throw new NotImplementedException(call.MethodName + " is not played by the stand-in host");
                 return new ReturnMessage(result, call.Args, call.ArgCount, call.LogicalCallContext, call);
             }
-            catch (TargetInvocationException e)
-            {
-                return new ReturnMessage(e.InnerException, call);
-            }
             catch (Exception e)
             {
-                return new ReturnMessage(e, call);
+                return new ReturnMessage(e is TargetInvocationException ? e.InnerException : e, call);
             }
         }
     }
