@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using Extensibility;
 using EnvDTE;
-using Extensibility;
 using System.Diagnostics;
 using Microsoft.Win32;
 
