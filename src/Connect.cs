@@ -115,17 +115,15 @@ namespace DSWatch
                 EnvDTE.Expression tableexpr = null;            // the value of the DataTable
                 EnvDTE.Expression rowexpr = null;              // the value of the DataRow
                 EnvDTE.Expression tableNameexpr = null;        // the name of the DataTable
-                EnvDTE.Expression rowsexpr = null;             // the row id of the DataRow
+                EnvDTE.Expression rowIDexpr = null;            // the row id of the DataRow
 
-                // Several comments below do not match the name they sit next to; the calls that
-                // assign each variable show what it holds.
                 string selected;
-                string dataset = null;          // the expression for the DataTable
-                string datatable = null;        // the expression for the DataRow
-                string datarow = null;          // the expression for the DataRow's table name
-                string datarowbytable = null;   // the expression for the DataTable's DataSet
+                string datatable = null;        // the expression for the DataTable
+                string datarow = null;          // the expression for the DataRow
+                string datarowbytable = null;   // the expression for the DataRow's table name
+                string datatablebydataset = null;// the expression for the DataTable's DataSet
                 string datarowbydataset = null; // the expression for the DataRow's DataSet
-                string datatablebydataset = null;// the expression for the DataSet
+                string dataset = null;          // the expression for the DataSet
                 string tablerowid = null;       // the expression for a DataRow's RowID
                 string tablename = null;        // the expression for a DataTable's name
                 string currentDataSet = null;   // the current DataSet expression
@@ -145,21 +143,21 @@ namespace DSWatch
 
 
                 // build up the different expressions we need to determine
-                datatablebydataset = GetEvaluationExpression(TypeDataSet, selected, null, sourceType);
+                dataset = GetEvaluationExpression(TypeDataSet, selected, null, sourceType);
                 // The cast is tried as DataSet, then DataTable, then DataRow, and the first one
                 // that evaluates without error decides how the selection is treated.
-                dataset = GetEvaluationExpression(TypeDataTable, selected, null, sourceType);
-                datatable = GetEvaluationExpression(TypeDataRow, selected, null, sourceType);
-                datarow = GetEvaluationExpression(TypeDataRow, selected, ".Table.TableName", sourceType);
+                datatable = GetEvaluationExpression(TypeDataTable, selected, null, sourceType);
+                datarow = GetEvaluationExpression(TypeDataRow, selected, null, sourceType);
+                datarowbytable = GetEvaluationExpression(TypeDataRow, selected, ".Table.TableName", sourceType);
                 datarowbydataset = GetEvaluationExpression(TypeDataRow, selected, ".Table.DataSet", sourceType);
-                datarowbytable = GetEvaluationExpression(TypeDataTable, selected, ".DataSet", sourceType);
+                datatablebydataset = GetEvaluationExpression(TypeDataTable, selected, ".DataSet", sourceType);
                 tablename = GetEvaluationExpression(TypeDataTable, selected, ".TableName", sourceType);
                 currentDataSet = GetEvaluationExpression(TypeDataSet, selected, null, sourceType);
 
                 // find out what the selected expression is
-                value = debugger.GetExpression(datatablebydataset, true, 500);
-                tableexpr = debugger.GetExpression(dataset, true, 500);
-                rowexpr = debugger.GetExpression(datatable, true, 500);
+                value = debugger.GetExpression(dataset, true, 500);
+                tableexpr = debugger.GetExpression(datatable, true, 500);
+                rowexpr = debugger.GetExpression(datarow, true, 500);
 
                 // When the DataSet cast succeeds, currentDataSet already holds the right
                 // expression and value is overwritten later by the XML.
@@ -178,7 +176,7 @@ namespace DSWatch
                             value = debugger.GetExpression(datarowbydataset, true, 500);
                             // The table name is read so the matching tab can be selected in the
                             // window.
-                            tableNameexpr = debugger.GetExpression(datarow, true, 500);
+                            tableNameexpr = debugger.GetExpression(datarowbytable, true, 500);
 
                             // in C# the WindowsApplication5.DataSet1.Rows[0]["id"] will return a paricular cell of data
                             // so special work is needed to get at the row's id
@@ -200,7 +198,7 @@ namespace DSWatch
 
                             // rowID is a non-public member of DataRow; this works only because the
                             // debugger evaluator can read non-public members.
-                            rowsexpr = debugger.GetExpression(tablerowid, true, 500);
+                            rowIDexpr = debugger.GetExpression(tablerowid, true, 500);
                             // From here on the row's owning DataSet stands in for the selection,
                             // and its XML is what gets shown.
                             currentDataSet = datarowbydataset;
@@ -209,12 +207,12 @@ namespace DSWatch
                     else
                     {
                         // debug this as a DataTable
-                        value = debugger.GetExpression(datarowbytable, true, 500);
+                        value = debugger.GetExpression(datatablebydataset, true, 500);
                         tableNameexpr = debugger.GetExpression(tablename, true, 500);
 
                         // The table's owning DataSet is shown; a table with no DataSet makes
                         // GetXml fail in the evaluator and lands in the catch.
-                        currentDataSet = datarowbytable;
+                        currentDataSet = datatablebydataset;
                     }
                 }
 				
@@ -235,13 +233,13 @@ namespace DSWatch
                     }
                 }
 
-                if (rowsexpr != null)
+                if (rowIDexpr != null)
                 {
-                    if (!ExpressionHasError(rowsexpr, null, selected))
+                    if (!ExpressionHasError(rowIDexpr, null, selected))
                     {
                         // Converted to a 0-based grid row, so rowID 1 selects grid row 0; -1 means
                         // no row is selected.
-                        selectedRowID = int.Parse(rowsexpr.Value) - 1;
+                        selectedRowID = int.Parse(rowIDexpr.Value) - 1;
                     }
                 }
 				
