@@ -85,7 +85,7 @@ namespace DSWatch
                 {
                     // The command is offered only outside design mode, since the selection has to
                     // be evaluated in a live debugger.
-                    status = (EnvDTE.vsCommandStatus)EnvDTE.vsCommandStatus.vsCommandStatusEnabled | EnvDTE.vsCommandStatus.vsCommandStatusSupported;
+                    status = EnvDTE.vsCommandStatus.vsCommandStatusEnabled | EnvDTE.vsCommandStatus.vsCommandStatusSupported;
                 }
                 else
                 {
