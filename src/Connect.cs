@@ -348,7 +348,7 @@ namespace DSWatch
 					// C# cast in parentheses with the member appended, e.g. "((System.Data.DataTable)t).DataSet".
 					return "((" + type+ ")" + selectedObject + ")" + propOrMethod;
 				case LangVB:
-					if (type =="int") 
+					if (type == TypeInteger) 
 					{
 						type = "System.Int32";
 					}
